@@ -16,6 +16,7 @@ namespace KNmPauvrBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPauvrWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPauvrWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPauvrWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPauvrWCF/AS_GetParamsResponse")]
