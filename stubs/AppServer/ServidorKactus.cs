@@ -13,7 +13,7 @@ using Mono.Data.Sqlite;
 
 namespace KactusAppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorKactus : IKNmPauvrWCF
     {
         private static readonly SqliteConnection mConexion = CrearBase();

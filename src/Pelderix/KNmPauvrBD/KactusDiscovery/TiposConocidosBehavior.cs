@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel.Description;
-using System.Xml;
 
 namespace KactusDiscovery
 {
@@ -18,7 +17,7 @@ namespace KactusDiscovery
             mOperacion = pOperacion;
         }
 
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+        public override XmlObjectSerializer CreateSerializer(Type type, String name, String ns, IList<Type> knownTypes)
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Union(mOperacion.KnownTypes));
         }
