@@ -66,18 +66,20 @@ namespace KactusAppServer
                         {
                             mComando.Parameters.Add(new SqliteParameter { Value = mArg });
                         }
-                        SqliteDataReader mLector = mComando.ExecuteReader();
-                        var mFilas = new List<object>();
-                        bool mEsConsulta = mLector.FieldCount > 0;
-                        while (mEsConsulta && mFilas.Count != pMaximo && mLector.Read())
+                        using (SqliteDataReader mLector = mComando.ExecuteReader())
                         {
-                            var mFila = new object[mLector.FieldCount];
-                            mLector.GetValues(mFila);
-                            mFilas.Add(mFila.Select(mValor => mValor is DBNull ? null : mValor).ToArray());
+                            var mFilas = new List<object>();
+                            bool mEsConsulta = mLector.FieldCount > 0;
+                            while (mEsConsulta && mFilas.Count != pMaximo && mLector.Read())
+                            {
+                                var mFila = new object[mLector.FieldCount];
+                                mLector.GetValues(mFila);
+                                mFilas.Add(mFila.Select(mValor => mValor is DBNull ? null : mValor).ToArray());
+                            }
+                            mLector.Close();
+                            pAfectadas = mLector.RecordsAffected;
+                            return mEsConsulta ? mFilas.ToArray() : null;
                         }
-                        mLector.Close();
-                        pAfectadas = mLector.RecordsAffected;
-                        return mEsConsulta ? mFilas.ToArray() : null;
                     }
                 }
                 catch (SqliteException ex)
@@ -93,15 +95,20 @@ namespace KactusAppServer
             return Ejecutar(pStSql, pArgs, -1, out mAfectadas);
         }
 
+        // La columna pIndice de cada fila de pStSql.
+        private static object[] Columna(String pStSql, int pIndice, params object[] pArgs)
+        {
+            return Consultar(pStSql, pArgs).Select(mFila => ((object[])mFila)[pIndice]).ToArray();
+        }
+
         private static object Primero(String pStSql, params object[] pArgs)
         {
-            object[] mFilas = Consultar(pStSql, pArgs);
-            return mFilas.Length == 0 ? null : ((object[])mFilas[0])[0];
+            return Columna(pStSql, 0, pArgs).FirstOrDefault();
         }
 
         private static object[] Columnas(String pStProveedor)
         {
-            return Consultar("PRAGMA table_info(" + pStProveedor + ")").Select(mFila => ((object[])mFila)[1]).ToArray();
+            return Columna("PRAGMA table_info(" + pStProveedor + ")", 1);
         }
 
         // Los parametros de un AS_*: null, "" o un object[], sin sus items "".
@@ -146,7 +153,7 @@ namespace KactusAppServer
 
         public object AS_GetProviderNames()
         {
-            return Consultar("SELECT name FROM sqlite_master WHERE type = 'table'").Select(mFila => ((object[])mFila)[0]).ToArray();
+            return Columna("SELECT name FROM sqlite_master WHERE type = 'table'", 0);
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
