@@ -32,7 +32,7 @@ namespace KactusAppServer
         public static ServiceHost Iniciar(int pPuerto)
         {
             var mHost = new ServiceHost(typeof(ServidorKactus), new Uri("net.tcp://localhost:" + pPuerto + "/KNmPauvrWCF"));
-            TiposConocidosBehavior.Aplicar(mHost.AddServiceEndpoint(typeof(IKNmPauvrWCF), new NetTcpBinding(SecurityMode.None), ""));
+            TiposConocidosBehavior.Aplicar(mHost.AddServiceEndpoint(typeof(IKNmPauvrWCF), new NetTcpBinding(SecurityMode.Transport), ""));
             mHost.Open();
             return mHost;
         }

@@ -12,7 +12,7 @@ namespace KactusDiscovery
         // valueA: host del servidor de aplicaciones, valueB: su puerto.
         public ServiceWrapper(String valueA, String valueB)
         {
-            var mFabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var mFabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
                 new EndpointAddress(String.Format("net.tcp://{0}:{1}/KNmPauvrWCF", valueA, valueB)));
             TiposConocidosBehavior.Aplicar(mFabrica.Endpoint);
             Channel = mFabrica.CreateChannel();
