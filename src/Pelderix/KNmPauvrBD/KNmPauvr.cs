@@ -11,7 +11,7 @@ namespace KNmPauvrBD
     [Guid("B4B9A9DF-A817-499C-81CD-40BBA4954981")]
     public interface IKNmPauvr
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStPuerto);
 
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 
@@ -40,8 +40,8 @@ namespace KNmPauvrBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_Servidor;
+        private String g_Puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region "Metodo AppServer"
@@ -551,7 +551,7 @@ namespace KNmPauvrBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -562,12 +562,12 @@ namespace KNmPauvrBD
 
         #region "Conexion a WCF-Service"
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
 
-            var wrapper = new ServiceWrapper<IKNmPauvrWCF>(valueA, valueB);
+            var wrapper = new ServiceWrapper<IKNmPauvrWCF>(pStServidor, pStPuerto);
             com = wrapper.Channel;
         }
 

@@ -9,11 +9,10 @@ namespace KactusDiscovery
 
         #region "Conexion al servidor de aplicaciones"
 
-        // valueA: host del servidor de aplicaciones, valueB: su puerto.
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String pStServidor, String pStPuerto)
         {
             var mFabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
-                new EndpointAddress(String.Format("net.tcp://{0}:{1}/KNmPauvrWCF", valueA, valueB)));
+                new EndpointAddress(String.Format("net.tcp://{0}:{1}/KNmPauvrWCF", pStServidor, pStPuerto)));
             TiposConocidosBehavior.Aplicar(mFabrica.Endpoint);
             Channel = mFabrica.CreateChannel();
         }
