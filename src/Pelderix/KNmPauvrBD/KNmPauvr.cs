@@ -87,7 +87,7 @@ namespace KNmPauvrBD
             }
             catch (Exception ex)
             {
-                throw new COMException((ex.GetType().FullName + ex.Message));
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
 
         }
@@ -105,9 +105,9 @@ namespace KNmPauvrBD
 
             }
             object[] parameters;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
-                parameters = ((object[])(Params));
+                parameters = (object[])Params;
             }
             else
             {
@@ -142,7 +142,7 @@ namespace KNmPauvrBD
             }
             catch (Exception ex)
             {
-                throw new COMException((ex.GetType().FullName + ex.Message));
+                throw new COMException(ex.GetType().FullName + ex.Message);
 
             }
         }
@@ -153,7 +153,7 @@ namespace KNmPauvrBD
             object[] parameters;
             if (!(Data is DBNull))
             {
-                parameters = ((object[])(Data));
+                parameters = (object[])Data;
             }
             else
             {
@@ -163,7 +163,7 @@ namespace KNmPauvrBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, parameters); ;
+                return com.AS_DataRequest(ProviderName, parameters);
             }
             catch (FaultException ex)
             {
@@ -458,8 +458,7 @@ namespace KNmPauvrBD
             try
             {
                 object[] mArrayData = (object[])pDataIN;
-                int mResultado = com.GenerarRMT(mArrayData);
-                return mResultado;
+                return com.GenerarRMT(mArrayData);
             }
             catch (FaultException ex)
             {
@@ -567,8 +566,7 @@ namespace KNmPauvrBD
             g_Servidor = pStServidor;
             g_Puerto = pStPuerto;
 
-            var wrapper = new ServiceWrapper<IKNmPauvrWCF>(pStServidor, pStPuerto);
-            com = wrapper.Channel;
+            com = new ServiceWrapper<IKNmPauvrWCF>(pStServidor, pStPuerto).Channel;
         }
 
 
